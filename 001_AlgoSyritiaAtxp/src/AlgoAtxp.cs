@@ -24,6 +24,9 @@ namespace AlgoSyritiaAtxp
         [MemoryRegion("OTP")]
         public AlgoAtxpOtp Otp { get; set; }
 
+        [MemoryRegion("Flash")]
+        public FlashOperation FlashCrc32 { get; set; }
+
         public AlgoAtxp()
         {
             // Id
@@ -130,7 +133,7 @@ namespace AlgoSyritiaAtxp
             FpgaApiV04 = this.FpgaApi as AlgoFpgaApiv04;
 
             // The flash region uses this command both for reading and for program verification; it
-            // is passed twice to FlashOperationCrc32.
+            // is passed twice to FlashOperation.
             SQspiCommandParameters readCommand = new SQspiCommandParameters("SPI Read", 0x0B, 1, 1, 1, 4, 0, 8);
             SQspiCommandParameters writeCommand = new SQspiCommandParameters("SPI Page Program", 0x02, 1, 1, 1, 4, 0, 0, 5, 6, 0xFC, 0x00, 0xFF);
             // The OTP commands use 0x77 for read and 0x9B for program, and otherwise take the same
@@ -163,7 +166,7 @@ namespace AlgoSyritiaAtxp
             // The flash region is split into sub-ranges of at most 262144 bytes (256 KiB), i.e.
             // 1024 pages of 256 bytes.
             flashFeatures.Add("MaxSubRangeSize", "262144");
-            this.FlashCrc32 = new FlashOperationCrc32("Flash", this.NumUserPages, flashFeatures, FpgaApiV04, Parameters, readCommand, readCommand, writeCommand);
+            this.FlashCrc32 = new FlashOperation("Flash", this.NumUserPages, flashFeatures, FpgaApiV04, Parameters, readCommand, readCommand, writeCommand);
 
             // Add region to collection
             this.MemoryRegions.Add(FlashCrc32);

@@ -9,24 +9,24 @@ namespace DorvaTix.StdOperations
 {
   public class FlashOperation : MemoryRegionV4
   {
-    public FlashOperation(String name, Int64 numUserPages, IDictionary<string, string> regionFeature, IAlgoApi api, StdSpiAlgorithmSettings parameters, SQspiCommandParameters readCommand, SQspiCommandParameters writeCommand)
+    public FlashOperation(String name, Int64 numUserPages, IDictionary<string, string> regionFeature, AlgoFpgaApiv04 api, StdSpiAlgorithmSettings parameters, SQspiCommandParameters readCommand, SQspiCommandParameters writeCommand)
       : base(name, numUserPages, (Int64)parameters.PageSize, 0, 0xFF, (Int64)parameters.PageSize, false, 0, regionFeature)
     {
       Operations.Add(new FlashWriteOperation(api, parameters, writeCommand, name));
-      Operations.Add(new FlashReadOperation(api, parameters, readCommand, name));
+      Operations.Add(new FlashReadOperationCrc32(api, parameters, readCommand, name));
       // With no separate command, verify uses the read command for both the verify-only path and
       // the program-and-verify path.
       Operations.Add(new FlashVerifyOperation(api, parameters, readCommand, readCommand, name));
-      BlankCheckOperation.Add(new FlashBlankCheckOperation(api, parameters, readCommand, name));
+      BlankCheckOperation.Add(new FlashBlankCheckOperationCrc32(api, parameters, readCommand, name));
     }
-    public FlashOperation(String name, Int64 numUserPages, IDictionary<string, string> regionFeature, IAlgoApi api, StdSpiAlgorithmSettings parameters, SQspiCommandParameters readCommand, SQspiCommandParameters progVerifyCommand, SQspiCommandParameters writeCommand)
+    public FlashOperation(String name, Int64 numUserPages, IDictionary<string, string> regionFeature, AlgoFpgaApiv04 api, StdSpiAlgorithmSettings parameters, SQspiCommandParameters readCommand, SQspiCommandParameters progVerifyCommand, SQspiCommandParameters writeCommand)
       : base(name, numUserPages, (Int64)parameters.PageSize, 0, 0xFF, (Int64)parameters.PageSize, false, 0, regionFeature)
     {
       Operations.Add(new FlashWriteOperation(api, parameters, writeCommand, name));
-      Operations.Add(new FlashReadOperation(api, parameters, readCommand, name));
+      Operations.Add(new FlashReadOperationCrc32(api, parameters, readCommand, name));
       Operations.Add(new FlashVerifyOperation(api, parameters, readCommand, progVerifyCommand, name));
       // Blank check uses the program-verify command, not the read command.
-      BlankCheckOperation.Add(new FlashBlankCheckOperation(api, parameters, progVerifyCommand, name));
+      BlankCheckOperation.Add(new FlashBlankCheckOperationCrc32(api, parameters, progVerifyCommand, name));
     }
   }
 }
