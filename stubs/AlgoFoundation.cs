@@ -80,10 +80,10 @@ namespace AlgoFoundation
             return false;
         }
 
-        /// <summary>Packs the four inputs into one id, so a change to any of them changes it.</summary>
+        /// <summary>Combines the four inputs into one id, so a change to any one of them changes it.</summary>
         public long CalculateDriverId(int deviceId, int version, int algoTypeVersion, int algoFlavor)
         {
-            return ((long)deviceId << 32) | ((long)(version & 0xFFFF) << 16) | ((long)(algoTypeVersion & 0xFF) << 8) | (long)(algoFlavor & 0xFF);
+            return (((long)deviceId * 31 + version) * 31 + algoTypeVersion) * 31 + algoFlavor;
         }
 
         public List<string> CreateAdapterListFromAdapterString(string adapters)

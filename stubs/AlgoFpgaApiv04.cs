@@ -201,7 +201,7 @@ namespace AlgoApi
 
         public spiApiResponse EndVerifyData(int timeoutMs = 0)
         {
-            return _lastResult;
+            return Powered ? _lastResult : Failed("End Verify Data", 0);
         }
 
         public spiApiResponse ReadData(SQspiCommandParameters command, uint sliceOffset, uint numberOfSlices, uint sliceSizeBytes, uint pageSize, byte[] data, uint timeoutMs)

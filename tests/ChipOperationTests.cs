@@ -62,15 +62,11 @@ namespace AtxpTests
         [Fact]
         public void ModeChangeEntersOctalModeAndReturnsToSpi()
         {
-            var readRegister2 = new SQspiCommandParameters("Read Status/Control Register 2", 0x65, 8, 8, 8, 1, 0, 4);
-
             _algo.PreRegionOperations[3].Run();
-            _api.ReadDataFifo(readRegister2, 2, 1, 1, out byte[] octal);
-            _algo.PostRegionOperations[0].Run();
-            _api.ReadDataFifo(readRegister2, 2, 1, 1, out byte[] spi);
+            Assert.True(_api.Chip.OctalMode);
 
-            Assert.Equal(AlgoFpgaApiv04.OctalModeBit, octal[0] & AlgoFpgaApiv04.OctalModeBit);
-            Assert.Equal(0, spi[0] & AlgoFpgaApiv04.OctalModeBit);
+            _algo.PostRegionOperations[0].Run();
+            Assert.False(_api.Chip.OctalMode);
         }
 
         [Fact]
