@@ -107,7 +107,7 @@ namespace DataIO.Viper.DriverBase.Driver
                 IConsumeData consumer = operation.Type == DriverOperationType.BlankCheck
                     ? region.BlankCheckOperation.First()
                     : region.Operations.OfType<IConsumeData>().First(op => op.ModifiesDevice == (operation.Type == DriverOperationType.Program));
-                byte[] pattern = operation.Type == DriverOperationType.BlankCheck ? region.BlankCheckOperation.First().RepeatData : null;
+                byte[] pattern = (consumer as IRepeatData)?.RepeatData;
                 RunSlices(consumer, region, Image(region, regionData[index], pattern), slice =>
                 {
                     _api.DataBuffer = slice.Data;
