@@ -87,6 +87,9 @@ namespace AtxpTests
             _algo.Parameters.JobOperation = JobOperation.ReadOnlyDownload;
             var mismatch = Assert.Throws<ViperException>(() => step.Run());
             Assert.Contains("Expected: 04 Actual: 01", mismatch.Message);
+
+            _api.Chip.Registers[5] = 0x84;
+            step.Run();
         }
 
         [Fact]

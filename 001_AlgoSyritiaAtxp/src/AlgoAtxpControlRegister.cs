@@ -135,8 +135,8 @@ namespace AlgoSyritiaAtxp
         }
 
         /// <summary>
-        /// Throws if the read fails, returns other than one byte, or differs from the configured
-        /// strength masked to bits 2 to 0.
+        /// Throws if the read fails, returns other than one byte, or its bits 2 to 0 differ from the
+        /// configured strength.
         /// </summary>
         private void verifyRegister()
         {
@@ -153,7 +153,7 @@ namespace AlgoSyritiaAtxp
             {
                 throw new ViperException(ErrorCodes.AlgoMicroFailed, string.Format("Read I/O Pin Strength Control Register Error - !!! - Unexpected length - Expected: {0} Actual: {1}", 1, readI0StrengthData.Length));
             }
-            else if (readI0StrengthData[0] != (((byte)this.pinStrengthRegister) & 0x07))
+            else if ((readI0StrengthData[0] & 0x07) != ((byte)this.pinStrengthRegister))
             {
                 throw new ViperException(ErrorCodes.AlgoMicroFailed, string.Format("Validate I/O Pin Strength Control Register Error - !!! - Expected: {0:X2} Actual: {1:X2}", ((byte)this.pinStrengthRegister), readI0StrengthData[0]));
             }
