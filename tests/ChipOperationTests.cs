@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using AlgoApi;
 using AlgoFoundation;
@@ -155,13 +157,28 @@ namespace AtxpTests
         }
 
         [Fact]
-        public void RpmcSetupSetsTheRootKeyAndPassesAgainOnceItIsSet()
+        public void RpmcSetupSetsTheGivenRootKeyWithoutLoggingItAndPassesAgainOnceItIsSet()
         {
-            var setup = new RpmcSetup(_api, Settings());
+            var settings = Settings();
+            var setup = new RpmcSetup(_api, settings);
+            Assert.Throws<ViperException>(() => setup.Run());
 
-            setup.Run();
-            Assert.Equal(Enumerable.Range(0, 32).Select(i => (byte)i).ToArray(), _api.Chip.RootKeys[0]);
+            settings.RpmcRootKey = Enumerable.Range(0, 32).Select(i => (byte)(0xA0 ^ i * 13)).ToArray();
+            var log = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(log);
+            try
+            {
+                setup.Run();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Equal(settings.RpmcRootKey, _api.Chip.RootKeys[0]);
             Assert.NotNull(_api.Chip.HmacKeys[0]);
+            Assert.DoesNotContain(_api.CreateStringFromBuffer("", settings.RpmcRootKey.Take(8).ToArray()), log.ToString());
+            Assert.DoesNotContain(_api.CreateStringFromBuffer("", _api.Chip.HmacKeys[0].Take(8).ToArray()), log.ToString());
 
             setup.Run();
         }

@@ -53,14 +53,12 @@ namespace DorvaTix.StdOperations
 
       UInt32 address = 0x00;
       byte counterAddress = 0x00;
-      // The root key is the fixed sequence 0, 1, 2 ... 31.
-      byte[] rootKey = new byte[32]; // root Key is 32 Byte
-      for (byte i = 0; i < 32; i++)
+      // The 32-byte root key comes from the settings; it is secret, so it is never logged.
+      byte[] rootKey = _parms.RpmcRootKey;
+      if (rootKey == null)
       {
-        rootKey[i] = i;
+        throw new ViperException(ErrorCodes.UnableToSetKey, " No RPMC Root Key is set ");
       }
-
-      Logger.Info(_api.CreateStringFromBuffer(" Root Key: ", rootKey));
 
       //Calculate HMAC-SHA256
       byte[] hmacMessage = new byte[4];
@@ -69,7 +67,6 @@ namespace DorvaTix.StdOperations
       hmacMessage[2] = counterAddress;
 
       Logger.Info(_api.CreateStringFromBuffer(" hmacMessage: ", hmacMessage));
-      Logger.Info(_api.CreateStringFromBuffer(" hmacKey: ", rootKey));
 
       byte[] hmacSignature = this.CreateToken(hmacMessage, rootKey);
       Logger.Info(_api.CreateStringFromBuffer("HMAC-SHA256 Signature: ", hmacSignature));
@@ -96,7 +93,7 @@ namespace DorvaTix.StdOperations
       }
 
       //data 1byte(counter Address) + 32byte(write data) + 28byte(hmac signature) = 61byte
-      Logger.Info(_api.CreateStringFromBuffer("Writing Data - Set Key: ", writeBuffer));
+      Logger.Info("Writing Data - Set Key");
       _api.WriteCmdFifoData(WriteKey, address, writeBuffer, false, false);
 
       _api.ReadDataFifo(ReadStatus, address, 0x01, 0x31, out writeData);
@@ -141,14 +138,11 @@ namespace DorvaTix.StdOperations
       //Generate  HMAC_key1
       byte[] hmacMessage1 = { 0x12, 0x34, 0x56, 0x78 };
       Logger.Info(_api.CreateStringFromBuffer(" hmacMessage1: ", hmacMessage1));
-      Logger.Info(_api.CreateStringFromBuffer(" hmacKey1: ", rootKey));
       byte[] hmacSignature1 = this.CreateToken(hmacMessage1, rootKey);
-      Logger.Info(_api.CreateStringFromBuffer("HMAC-SHA256 Signature1: ", hmacSignature1));
 
       //Generate HMAC_ver2 using HMAC_key1
       byte[] hmacMessage2 = { 0x9B, commandType, counterAddress, 0x00, 0x12, 0x34, 0x56, 0x78 };
       Logger.Info(_api.CreateStringFromBuffer(" hmacMessage2: ", hmacMessage2));
-      Logger.Info(_api.CreateStringFromBuffer(" hmacKey2: ", hmacSignature1));
       byte[] hmacSignature2 = this.CreateToken(hmacMessage2, hmacSignature1);  //HMAC_ver3
       Logger.Info(_api.CreateStringFromBuffer("HMAC-SHA256 Signature2: ", hmacSignature2));
 

@@ -51,5 +51,10 @@ namespace DorvaTix
 
     public byte[] UniqueId { get; set; }
     #endregion
+
+    #region Rpmc
+    /// <summary>The 32-byte root key that RpmcSetup writes; the job supplies it.</summary>
+    public byte[] RpmcRootKey { get; set; }
+    #endregion
   }
 }
