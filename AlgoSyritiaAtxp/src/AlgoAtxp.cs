@@ -9,7 +9,7 @@ namespace AlgoSyritiaAtxp
     using DataIO.Viper.DriverInterface.Driver;
     using System.Collections.Generic;
     using ViperExceptions;
-    using SerializerNs = Newtonsoft.Json;
+    using Newtonsoft.Json;
 
     /// <summary>
     /// Driver entry point for the ATXP032 family. It builds the flash and OTP regions, the pre/post
@@ -212,7 +212,7 @@ namespace AlgoSyritiaAtxp
             var deviceList = new DeviceInfoList();
 
             // Serialize deviceList
-            string infoJson = SerializerNs.JsonConvert.SerializeObject(new DeviceInfosJson<int, DeviceInfo<string>, DeviceInfoList>(1, deviceInfo, deviceList));
+            string infoJson = JsonConvert.SerializeObject(new DeviceInfosJson<int, DeviceInfo<string>, DeviceInfoList>(1, deviceInfo, deviceList));
 
             return (infoJson);
         }
