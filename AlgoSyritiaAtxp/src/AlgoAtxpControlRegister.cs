@@ -122,7 +122,7 @@ namespace AlgoSyritiaAtxp
                     {
                         throw new ViperException(ErrorCodes.AlgoMicroFailed, string.Format("Read I/O Pin Strength Control Register Error - !!! - Value: {0}", readI0StrengthResponse.ResponseValue));
                     }
-                    else if (readI0StrengthData.Length != (long)1)
+                    else if (readI0StrengthData.Length != 1)
                     {
                         throw new ViperException(ErrorCodes.AlgoMicroFailed, string.Format("Read I/O Pin Strength Control Register Error - !!! - Unexpected length - Expected: {0} Actual: {1}", 1, readI0StrengthData.Length));
                     }
@@ -149,7 +149,7 @@ namespace AlgoSyritiaAtxp
             {
                 throw new ViperException(ErrorCodes.AlgoMicroFailed, string.Format("Read I/O Pin Strength Control Register Error - !!! - Value: {0}", readI0StrengthResponse.ResponseValue));
             }
-            else if (readI0StrengthData.Length != (long)1)
+            else if (readI0StrengthData.Length != 1)
             {
                 throw new ViperException(ErrorCodes.AlgoMicroFailed, string.Format("Read I/O Pin Strength Control Register Error - !!! - Unexpected length - Expected: {0} Actual: {1}", 1, readI0StrengthData.Length));
             }

@@ -67,7 +67,7 @@ namespace AlgoSyritiaAtxp
 
         public void Run()
         {
-            uint cmdByteCount = (1);
+            uint cmdByteCount = 1;
             SQspiCommandParameters idRead = new SQspiCommandParameters("Read ID", 0x9F, cmdByteCount, cmdByteCount, cmdByteCount, 0, 0, 0);
 
             byte[] expectedId = this._parms.ChipId;
@@ -88,7 +88,7 @@ namespace AlgoSyritiaAtxp
 
             // The length is checked first so that the error names a short read rather than
             // reporting it as a wrong device.
-            if (idRegister.Length != (long)expectedId.Length)
+            if (idRegister.Length != expectedId.Length)
             {
                 throw new ViperException(ErrorCodes.ImproperId, string.Format("Read ID Error - !!! - Invalid ID length - Expected: {0} Actual: {1}", expectedId.Length, idRegister.Length));
             }

@@ -34,7 +34,7 @@ namespace AlgoSyritiaAtxp
             buffer = new Byte[_parms.OtpPageSize];
             for (var i = 0; i < _parms.OtpPageSize; i++)
             {
-                buffer[i] = (byte) 0xFF;
+                buffer[i] = 0xFF;
             }
         }
         public string Name { get { return "Verify OTP"; } }

@@ -50,10 +50,9 @@ namespace AlgoSyritiaAtxp
         /// </summary>
         public void BeginWrite(IMultiSlice slice)
         {
-            var readCmd = _readCommand;
             // SliceSize is the same OTP page size, so all three size arguments are equal. They are
             // not independent settings.
-            var response = _api.BeginVerifyData(readCmd, slice.NumberOfSlices, _parms.OtpPageSize,
+            var response = _api.BeginVerifyData(_readCommand, slice.NumberOfSlices, _parms.OtpPageSize,
                 SliceSize,
                 slice.SliceOffset + _memOffset, _parms.OtpPageSize);
             // Check response

@@ -28,7 +28,7 @@ namespace DorvaTix.StdOperations
 
     public bool Enabled { get; set; }
 
-    public ClearStatusRegister(IAlgoApi api, StdSpiAlgorithmSettings parms, byte clearValue = (byte)0x00)
+    public ClearStatusRegister(IAlgoApi api, StdSpiAlgorithmSettings parms, byte clearValue = 0x00)
     {
       _api = api;
       _parms = parms;

@@ -10,7 +10,7 @@ namespace DorvaTix.StdOperations
   public class FlashOperation : MemoryRegionV4
   {
     public FlashOperation(String name, Int64 numUserPages, IDictionary<string, string> regionFeature, AlgoFpgaApiv04 api, StdSpiAlgorithmSettings parameters, SQspiCommandParameters readCommand, SQspiCommandParameters writeCommand)
-      : base(name, numUserPages, (Int64)parameters.PageSize, 0, 0xFF, (Int64)parameters.PageSize, false, 0, regionFeature)
+      : base(name, numUserPages, parameters.PageSize, 0, 0xFF, parameters.PageSize, false, 0, regionFeature)
     {
       Operations.Add(new FlashWriteOperation(api, parameters, writeCommand, name));
       Operations.Add(new FlashReadOperationCrc32(api, parameters, readCommand, name));
@@ -20,7 +20,7 @@ namespace DorvaTix.StdOperations
       BlankCheckOperation.Add(new FlashBlankCheckOperationCrc32(api, parameters, readCommand, name));
     }
     public FlashOperation(String name, Int64 numUserPages, IDictionary<string, string> regionFeature, AlgoFpgaApiv04 api, StdSpiAlgorithmSettings parameters, SQspiCommandParameters readCommand, SQspiCommandParameters progVerifyCommand, SQspiCommandParameters writeCommand)
-      : base(name, numUserPages, (Int64)parameters.PageSize, 0, 0xFF, (Int64)parameters.PageSize, false, 0, regionFeature)
+      : base(name, numUserPages, parameters.PageSize, 0, 0xFF, parameters.PageSize, false, 0, regionFeature)
     {
       Operations.Add(new FlashWriteOperation(api, parameters, writeCommand, name));
       Operations.Add(new FlashReadOperationCrc32(api, parameters, readCommand, name));

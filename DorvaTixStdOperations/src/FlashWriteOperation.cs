@@ -69,9 +69,7 @@ namespace DorvaTix.StdOperations
     #region IDriverValidate
     public bool Validate(System.Collections.ObjectModel.Collection<DataIO.Viper.DriverInterface.Driver.DriverValidationError> errors)
     {
-      bool status = false;
-
-      return status;
+      return false;
     }
 
     public virtual bool Test(System.Collections.ObjectModel.Collection<DataIO.Viper.DriverInterface.Driver.DriverValidationError> errors)

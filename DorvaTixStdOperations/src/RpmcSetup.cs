@@ -38,8 +38,8 @@ namespace DorvaTix.StdOperations
       Enabled = true;
 
       //(UInt32 cmdCode, UInt32 addrBytes, UInt32 dummyCycles, UInt32 modeBits, UInt32 dataBytes, UInt32 serial, UInt32 continuous)
-      WriteKey = new SQspiCommandParameters("RPMC Write", (UInt32)0x9B, 0x01, 0x01, 0x01, 0x01, 0x00, 0x00);
-      ReadStatus = new SQspiCommandParameters("RPMC Read Status", (UInt32)0x96, 0x01, 0x01, 0x01, 0x01, 0x00, 0x00);
+      WriteKey = new SQspiCommandParameters("RPMC Write", 0x9B, 0x01, 0x01, 0x01, 0x01, 0x00, 0x00);
+      ReadStatus = new SQspiCommandParameters("RPMC Read Status", 0x96, 0x01, 0x01, 0x01, 0x01, 0x00, 0x00);
     }
 
     public void Run()
@@ -62,7 +62,7 @@ namespace DorvaTix.StdOperations
 
       //Calculate HMAC-SHA256
       byte[] hmacMessage = new byte[4];
-      hmacMessage[0] = (byte)0x9B;
+      hmacMessage[0] = 0x9B;
       hmacMessage[1] = (byte)(address);
       hmacMessage[2] = counterAddress;
 
@@ -161,7 +161,7 @@ namespace DorvaTix.StdOperations
       _api.WriteCmdFifoData(WriteKey, commandType, writeBuffer, false, false);
       System.Threading.Thread.Sleep(100); //without system.threading.thread.sleep, writing HMT_ver4 causes error.
       byte[] writeData; // declare byte array to store read data
-      _api.ReadDataFifo(ReadStatus, commandType, (0x01), 0x31, out writeData);
+      _api.ReadDataFifo(ReadStatus, commandType, 0x01, 0x31, out writeData);
       Logger.Info(_api.CreateStringFromBuffer("Status Data: ", writeData));
       // Unlike the key write, any status other than 0x80 fails this step.
       if (writeData[0] != 0x80)

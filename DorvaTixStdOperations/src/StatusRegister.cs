@@ -35,7 +35,7 @@ namespace DorvaTix.StdOperations
       set;
     }
 
-    public StatusRegister(IAlgoApi api, StdSpiAlgorithmSettings parameter, byte initValue = (byte)0x00)
+    public StatusRegister(IAlgoApi api, StdSpiAlgorithmSettings parameter, byte initValue = 0x00)
     {
       _api = api;
       _parms = parameter;
