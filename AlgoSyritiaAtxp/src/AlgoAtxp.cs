@@ -238,7 +238,7 @@ namespace AlgoSyritiaAtxp
                 // JobOperation tells AlgoAtxpControlRegister what to do at the end. A
                 // JobProcessEnum value of 0 writes and verifies the drive strength; any other
                 // value only verifies it.
-                this.Parameters.JobOperation = (process == 0 ? JobOperation.ReadOnlyUpload : JobOperation.ReadOnlyDownload);
+                this.Parameters.JobOperation = (process == (int)JobProcessTypeDefs.Program ? JobOperation.ReadOnlyUpload : JobOperation.ReadOnlyDownload);
                 queue.Enqueue(new DriverOperation(DriverOperationType.Seq, this.PreRegionOperations[1]));
                 queue.Enqueue(new DriverOperation(DriverOperationType.Seq, this.PreRegionOperations[2]));
 

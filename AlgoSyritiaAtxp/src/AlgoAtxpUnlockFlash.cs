@@ -31,7 +31,7 @@ namespace AlgoSyritiaAtxp
 			// This status read happens before the unprotect command so its bit 7 can be compared
 			// afterward.
 			SQspiCommandParameters cmdParams = new SQspiCommandParameters("Read Status/Control Register 1", 
-                                                                0x05,		        // commandInstruction 
+                                                                (uint)SpiJEDEC.ReadStatusRegister, // commandInstruction
                                                                 1,			        // addressBytesPerTransfer
                                                                 1,                  // dataTransferCount
                                                                 1,                  // commandWidth
@@ -80,7 +80,7 @@ namespace AlgoSyritiaAtxp
             if (response.Fail) throw new ViperException(AlgoErrors.AtxpUlbockReadStatusFailure, "Global Unprotect Error - !!! Response: " + response.ResponseString);
 
             cmdParams = new SQspiCommandParameters("Read Status/Control Register 1", 
-                                                    0x05, 		        // commandInstruction 
+                                                    (uint)SpiJEDEC.ReadStatusRegister, // commandInstruction
                                                     1,			        // addressBytesPerTransfer
                                                     1,                  // dataTransferCount
                                                     1,                  // commandWidth
