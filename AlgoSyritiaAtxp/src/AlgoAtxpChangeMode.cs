@@ -75,10 +75,10 @@ namespace AlgoSyritiaAtxp
                 }
 
                 // Read back the Status/Control Register
-                SQspiCommandParameters readStausControlRegisterCommand = new SQspiCommandParameters("Read Status/Control Register 2", 0x65, 8, 8, 8, 1, 0, 4);
+                SQspiCommandParameters readStatusControlRegisterCommand = new SQspiCommandParameters("Read Status/Control Register 2", 0x65, 8, 8, 8, 1, 0, 4);
 
                 byte[] opiValue;
-                _apiV04.ReadDataFifo(readStausControlRegisterCommand, ((uint)MemoryAddress.StatusControlRegister2), 1, 1, out opiValue);
+                _apiV04.ReadDataFifo(readStatusControlRegisterCommand, ((uint)MemoryAddress.StatusControlRegister2), 1, 1, out opiValue);
             }
             else if (this._modeToChangeTo == SelectMode.spiMode)
             {
@@ -92,10 +92,10 @@ namespace AlgoSyritiaAtxp
                 }
 
                 // Read back the Status/Control Register
-                SQspiCommandParameters readStausControlRegisterCommand = new SQspiCommandParameters("Read Status/Control Register 2", 0x65, 1, 1, 1, 1, 0, 8);
+                SQspiCommandParameters readStatusControlRegisterCommand = new SQspiCommandParameters("Read Status/Control Register 2", 0x65, 1, 1, 1, 1, 0, 8);
 
                 byte[] opiValue;
-                _apiV04.ReadDataFifo(readStausControlRegisterCommand, ((uint)MemoryAddress.StatusControlRegister2), 1, 1, out opiValue);
+                _apiV04.ReadDataFifo(readStatusControlRegisterCommand, ((uint)MemoryAddress.StatusControlRegister2), 1, 1, out opiValue);
             }
         }
 

@@ -95,11 +95,11 @@ namespace AlgoSyritiaAtxp
 
                     // The register address comes from MemoryAddress.IOPinStrength and the data
                     // byte is the enum value.
-                    spiApiResponse writeI0StrengthResponse = _apiV04.WriteCmdFifoData(writeIoDriveSelectCommand, ((uint)MemoryAddress.IOPinStrength), new byte[] {((byte)this.pinStrengthRegister)}, true, true);
+                    spiApiResponse writeIoStrengthResponse = _apiV04.WriteCmdFifoData(writeIoDriveSelectCommand, ((uint)MemoryAddress.IOPinStrength), new byte[] {((byte)this.pinStrengthRegister)}, true, true);
 
-                    if (writeI0StrengthResponse.Fail)
+                    if (writeIoStrengthResponse.Fail)
                     {
-                        throw new ViperException(ErrorCodes.AlgoMicroFailed, string.Format("Write I/O Pin Strength Control Register Error - !!! - Value: {0}", writeI0StrengthResponse.ResponseValue));
+                        throw new ViperException(ErrorCodes.AlgoMicroFailed, string.Format("Write I/O Pin Strength Control Register Error - !!! - Value: {0}", writeIoStrengthResponse.ResponseValue));
                     }
 
                     // Verify value matches spec from UI
@@ -115,19 +115,19 @@ namespace AlgoSyritiaAtxp
                 case JobOperation.Program:
                     SQspiCommandParameters readIoDriveSelectCommand = new SQspiCommandParameters("Read I/O Pin Strength Control Register", 0x65, 1, 1, 1, 1, 0, 8);
 
-                    byte[] readI0StrengthData;
-                    spiApiResponse readI0StrengthResponse = _apiV04.ReadDataFifo(readIoDriveSelectCommand, ((uint)MemoryAddress.IOPinStrength), 1, 1, out readI0StrengthData);
+                    byte[] readIoStrengthData;
+                    spiApiResponse readIoStrengthResponse = _apiV04.ReadDataFifo(readIoDriveSelectCommand, ((uint)MemoryAddress.IOPinStrength), 1, 1, out readIoStrengthData);
 
-                    if (readI0StrengthResponse.Fail)
+                    if (readIoStrengthResponse.Fail)
                     {
-                        throw new ViperException(ErrorCodes.AlgoMicroFailed, string.Format("Read I/O Pin Strength Control Register Error - !!! - Value: {0}", readI0StrengthResponse.ResponseValue));
+                        throw new ViperException(ErrorCodes.AlgoMicroFailed, string.Format("Read I/O Pin Strength Control Register Error - !!! - Value: {0}", readIoStrengthResponse.ResponseValue));
                     }
-                    else if (readI0StrengthData.Length != 1)
+                    else if (readIoStrengthData.Length != 1)
                     {
-                        throw new ViperException(ErrorCodes.AlgoMicroFailed, string.Format("Read I/O Pin Strength Control Register Error - !!! - Unexpected length - Expected: {0} Actual: {1}", 1, readI0StrengthData.Length));
+                        throw new ViperException(ErrorCodes.AlgoMicroFailed, string.Format("Read I/O Pin Strength Control Register Error - !!! - Unexpected length - Expected: {0} Actual: {1}", 1, readIoStrengthData.Length));
                     }
 
-                    Logger.Info(string.Format("Read - I/O Pin Strength Control Register: 0x{0:X2}", readI0StrengthData[0]));
+                    Logger.Info(string.Format("Read - I/O Pin Strength Control Register: 0x{0:X2}", readIoStrengthData[0]));
 
                     break;
 
@@ -142,20 +142,20 @@ namespace AlgoSyritiaAtxp
         {
             SQspiCommandParameters readIoDriveSelectCommand = new SQspiCommandParameters("Read I/O Pin Strength Control Register", 0x65, 1, 1, 1, 1, 0, 8);
 
-            byte[] readI0StrengthData;
-            spiApiResponse readI0StrengthResponse = _apiV04.ReadDataFifo(readIoDriveSelectCommand, ((uint)MemoryAddress.IOPinStrength), 1, 1, out readI0StrengthData);
+            byte[] readIoStrengthData;
+            spiApiResponse readIoStrengthResponse = _apiV04.ReadDataFifo(readIoDriveSelectCommand, ((uint)MemoryAddress.IOPinStrength), 1, 1, out readIoStrengthData);
 
-            if (readI0StrengthResponse.Fail)
+            if (readIoStrengthResponse.Fail)
             {
-                throw new ViperException(ErrorCodes.AlgoMicroFailed, string.Format("Read I/O Pin Strength Control Register Error - !!! - Value: {0}", readI0StrengthResponse.ResponseValue));
+                throw new ViperException(ErrorCodes.AlgoMicroFailed, string.Format("Read I/O Pin Strength Control Register Error - !!! - Value: {0}", readIoStrengthResponse.ResponseValue));
             }
-            else if (readI0StrengthData.Length != 1)
+            else if (readIoStrengthData.Length != 1)
             {
-                throw new ViperException(ErrorCodes.AlgoMicroFailed, string.Format("Read I/O Pin Strength Control Register Error - !!! - Unexpected length - Expected: {0} Actual: {1}", 1, readI0StrengthData.Length));
+                throw new ViperException(ErrorCodes.AlgoMicroFailed, string.Format("Read I/O Pin Strength Control Register Error - !!! - Unexpected length - Expected: {0} Actual: {1}", 1, readIoStrengthData.Length));
             }
-            else if ((readI0StrengthData[0] & 0x07) != ((byte)this.pinStrengthRegister))
+            else if ((readIoStrengthData[0] & 0x07) != ((byte)this.pinStrengthRegister))
             {
-                throw new ViperException(ErrorCodes.AlgoMicroFailed, string.Format("Validate I/O Pin Strength Control Register Error - !!! - Expected: {0:X2} Actual: {1:X2}", ((byte)this.pinStrengthRegister), readI0StrengthData[0]));
+                throw new ViperException(ErrorCodes.AlgoMicroFailed, string.Format("Validate I/O Pin Strength Control Register Error - !!! - Expected: {0:X2} Actual: {1:X2}", ((byte)this.pinStrengthRegister), readIoStrengthData[0]));
             }
         }
 

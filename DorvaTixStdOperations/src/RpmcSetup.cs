@@ -47,9 +47,9 @@ namespace DorvaTix.StdOperations
       // The command interface is reset before the first status read so the operation does not
       // depend on earlier commands.
       _api.ResetCommandInterface();
-      byte[] writeData; // declare byte array to store read data
-      _api.ReadDataFifo(ReadStatus, 0x00, 0x01, 0x31, out writeData);
-      Logger.Info(_api.CreateStringFromBuffer("Status Data: ", writeData));
+      byte[] statusData; // declare byte array to store read data
+      _api.ReadDataFifo(ReadStatus, 0x00, 0x01, 0x31, out statusData);
+      Logger.Info(_api.CreateStringFromBuffer("Status Data: ", statusData));
 
       UInt32 address = 0x00;
       byte counterAddress = 0x00;
@@ -96,21 +96,21 @@ namespace DorvaTix.StdOperations
       Logger.Info("Writing Data - Set Key");
       _api.WriteCmdFifoData(WriteKey, address, writeBuffer, false, false);
 
-      _api.ReadDataFifo(ReadStatus, address, 0x01, 0x31, out writeData);
-      Logger.Info(_api.CreateStringFromBuffer("Status Data: ", writeData));
+      _api.ReadDataFifo(ReadStatus, address, 0x01, 0x31, out statusData);
+      Logger.Info(_api.CreateStringFromBuffer("Status Data: ", statusData));
       // Only status 0x06 stops the operation. A key that is already set (0x02) is accepted, so
       // running this again on the same device does not fail.
-      if (writeData[0] == 0x06)
+      if (statusData[0] == 0x06)
       {
-        throw new ViperException(ErrorCodes.UnableToSetKey, string.Format(" Failed to write the Root Key - Status:0x{0:X2} ", writeData[0]));
+        throw new ViperException(ErrorCodes.UnableToSetKey, string.Format(" Failed to write the Root Key - Status:0x{0:X2} ", statusData[0]));
       }
-      else if (writeData[0] == 0x02)
+      else if (statusData[0] == 0x02)
       {
-        Logger.Info(_api.CreateStringFromBuffer(" Root Key is already set - Status:0x{0:X2} ", writeData));
+        Logger.Info(_api.CreateStringFromBuffer(" Root Key is already set - Status:0x{0:X2} ", statusData));
       }
-      else if (writeData[0] == 0x80)
+      else if (statusData[0] == 0x80)
       {
-        Logger.Info(_api.CreateStringFromBuffer(" Passed to set new Root Key - Status:0x{0:X2} ", writeData));
+        Logger.Info(_api.CreateStringFromBuffer(" Passed to set new Root Key - Status:0x{0:X2} ", statusData));
       }
 
       //Write commands
@@ -160,13 +160,13 @@ namespace DorvaTix.StdOperations
       Logger.Info(_api.CreateStringFromBuffer("Writing Data - Update HMAC Register: ", writeBuffer));
       _api.WriteCmdFifoData(WriteKey, commandType, writeBuffer, false, false);
       System.Threading.Thread.Sleep(100); //without system.threading.thread.sleep, writing HMT_ver4 causes error.
-      byte[] writeData; // declare byte array to store read data
-      _api.ReadDataFifo(ReadStatus, commandType, 0x01, 0x31, out writeData);
-      Logger.Info(_api.CreateStringFromBuffer("Status Data: ", writeData));
+      byte[] statusData; // declare byte array to store read data
+      _api.ReadDataFifo(ReadStatus, commandType, 0x01, 0x31, out statusData);
+      Logger.Info(_api.CreateStringFromBuffer("Status Data: ", statusData));
       // Unlike the key write, any status other than 0x80 fails this step.
-      if (writeData[0] != 0x80)
+      if (statusData[0] != 0x80)
       {
-        throw new ViperException(ErrorCodes.UnableToSetKey, string.Format(" Failed to set HMAC - Status:0x{0:X2} ", writeData[0]));
+        throw new ViperException(ErrorCodes.UnableToSetKey, string.Format(" Failed to set HMAC - Status:0x{0:X2} ", statusData[0]));
       }
     }
     #endregion
